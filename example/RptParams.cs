@@ -56,7 +56,7 @@ namespace ReportExample
                     }
                     return collection;
                 case JsonValueKind.Number:
-                    return element.TryGetInt64(out long whole) ? whole : element.GetDecimal();
+                    return element.TryGetInt64(out long whole) ? (object)whole : element.GetDecimal();
                 case JsonValueKind.String:
                     return element.GetString();
                 case JsonValueKind.True:

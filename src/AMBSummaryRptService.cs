@@ -700,10 +700,10 @@ namespace IxbeNo.FIN.CR.App.Report
 
             strSql.Append("ftypename NVARCHAR(255),");
 
-            if (ShowDirect == 1)
+            if (dTable.Columns.Contains("frow"))
             {
-                // frow is created only in column layout. In row layout it was removed before the
-                // subtotal step.
+                // frow is created whenever the data still holds it: the subtotal step of the row
+                // layout removes it, a row layout without subtotals keeps it.
                 strSql.Append("frow VARCHAR(80),");
             }
 
@@ -927,7 +927,7 @@ namespace IxbeNo.FIN.CR.App.Report
             
             if (ShowDirect == 0 && showSubTotal)
             {
-                // frow exists only in column layout. It is removed so the table matches the temp
+                // The row layout does not use frow. It is removed so the table matches the temp
                 // table DynamicTempTable creates, which has no frow.
                 dataResult.Columns.Remove("frow");
                 var tmp = dataResult;

@@ -68,6 +68,7 @@ namespace Kingdee.BOS.App.Data
                     table.Rows.Add(values);
                 }
             }
+            table.AcceptChanges();
             DataSet dataSet = new DataSet();
             dataSet.Tables.Add(table);
             return dataSet;
