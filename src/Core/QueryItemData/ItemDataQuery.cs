@@ -92,8 +92,10 @@ namespace IxbeNo.FIN.CR.App.Core.QueryItemData
             AddColumn("FDataAmountDigits", "INT", "DT.FDIGITS");
             AddColumn("FCurrUnit", "NVARCHAR(255)", "UL.FNAME");
             AddColumn("FItemDataTypeName", "NVARCHAR(255)", "DTL.FNAME");
-            AddColumn("FMoneyAmount", "DECIMAL(23,10)", "CASE WHEN DT.FDATATYPE=" + (int)ItemDataType.MONEY + " THEN " + amount + " END", true);
-            AddColumn("FDataAmount", "DECIMAL(23,10)", "CASE WHEN DT.FDATATYPE=" + (int)ItemDataType.QUANTITY + " THEN " + amount + " END", true);
+            AddColumn("FMoneyAmount", "DECIMAL(23,10)", "CASE WHEN DT.FDATATYPE=@FMONEY THEN " + amount + " END", true);
+            AddColumn("FDataAmount", "DECIMAL(23,10)", "CASE WHEN DT.FDATATYPE=@FQUANTITY THEN " + amount + " END", true);
+            _params.Add(new SqlParam("@FMONEY", KDDbType.Int32, (int)ItemDataType.MONEY));
+            _params.Add(new SqlParam("@FQUANTITY", KDDbType.Int32, (int)ItemDataType.QUANTITY));
 
             Where(string.Format("({0}>@FSTARTYEAR OR ({0}=@FSTARTYEAR AND {1}>=@FSTARTPERIOD))", year, period), "@FSTARTYEAR", KDDbType.Int32, queryParams.StartYear);
             Where(string.Format("({0}<@FENDYEAR OR ({0}=@FENDYEAR AND {1}<=@FENDPERIOD))", year, period), "@FENDYEAR", KDDbType.Int32, queryParams.EndYear);
