@@ -38,11 +38,5 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
 {
     public class DynamicObjectType
     {
-        public DynamicObjectType(string formId)
-        {
-            FormId = formId;
-        }
-
-        public string FormId { get; }
     }
 }

@@ -94,11 +94,9 @@ namespace Kingdee.BOS.Core.Metadata
 
     public class BusinessInfo
     {
-        public string FormId { get; set; }
-
         public DynamicObjectType GetDynamicObjectType()
         {
-            return new DynamicObjectType(FormId);
+            return new DynamicObjectType();
         }
     }
 }
@@ -123,7 +121,7 @@ namespace Kingdee.BOS.ServiceHelper
     {
         public static FormMetadata Load(Context ctx, string formId)
         {
-            return new FormMetadata { BusinessInfo = new BusinessInfo { FormId = formId } };
+            return new FormMetadata { BusinessInfo = new BusinessInfo() };
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.KDSReportCommon;
@@ -15,34 +16,37 @@ namespace IxbeNo.FIN.CR.App.Core
         private const string ForwardItems = " IN (SELECT FITEMID FROM T_BD_RPTITEM WHERE FISFORWARD=1)";
 
         /// <summary>
-        /// 从当年第一期起逐期结转到 period；isCover 为假时，期间已有的项目数据保持不变，为真时以上期数覆盖
+        /// 从当年第一期起逐期结转到 period；isCover 为假时，期间已有的项目数据保持不变，为真时由上期同公司、数据种类的该项目数据覆盖
         /// </summary>
         public void ForwardEachPeriod(Context ctx, long scopeTypeId, long scopeId, int cycle, int year, int period, bool isCover)
         {
             for (int currentPeriod = 1; currentPeriod <= period; currentPeriod++)
             {
                 Tuple<int, int> previous = CommonHelper.GetPreviousYearAndPeriod((KDSEnums.enuCycle)cycle, year, currentPeriod);
-                SqlParam[] paramList =
+                SqlParam[] target = { new SqlParam("@FYEAR", KDDbType.Int32, year), new SqlParam("@FPERIOD", KDDbType.Int32, currentPeriod) };
+                SqlParam[] paramList = target.Concat(new[]
                 {
                     new SqlParam("@FSCOPETYPEID", KDDbType.Int64, scopeTypeId), new SqlParam("@FSCOPEID", KDDbType.Int64, scopeId),
-                    new SqlParam("@FCYCLEID", KDDbType.Int32, cycle), new SqlParam("@FYEAR", KDDbType.Int32, year),
-                    new SqlParam("@FPERIOD", KDDbType.Int32, currentPeriod), new SqlParam("@FPREYEAR", KDDbType.Int32, previous.Item1),
+                    new SqlParam("@FCYCLEID", KDDbType.Int32, cycle), new SqlParam("@FPREYEAR", KDDbType.Int32, previous.Item1),
                     new SqlParam("@FPREPERIOD", KDDbType.Int32, previous.Item2)
-                };
+                }).ToArray();
                 if (isCover)
                 {
-                    DBUtils.Execute(ctx, @"DELETE FROM T_CR_DYNAMICITEMDATA WHERE FITEMID" + ForwardItems + @" AND FENTRYID IN (SELECT E.FENTRYID
-                        FROM T_CR_DYNAMICRPT T INNER JOIN T_CR_DYNAMICENTRY E ON E.FID=T.FID WHERE T.FSCOPETYPEID=@FSCOPETYPEID
-                        AND T.FSCOPEID=@FSCOPEID AND T.FCYCLEID=@FCYCLEID AND T.FYEAR=@FYEAR AND T.FPERIOD=@FPERIOD)", paramList);
+                    DBUtils.Execute(ctx, @"DELETE FROM T_CR_DYNAMICITEMDATA WHERE FITEMID" + ForwardItems + @" AND FENTRYID IN (SELECT TE.FENTRYID
+                        FROM T_CR_DYNAMICRPT T INNER JOIN T_CR_DYNAMICENTRY TE ON TE.FID=T.FID INNER JOIN T_CR_DYNAMICRPT S ON S.FSCOPETYPEID=T.FSCOPETYPEID
+                        AND S.FSCOPEID=T.FSCOPEID AND S.FCYCLEID=T.FCYCLEID AND S.FCOMPANYID=T.FCOMPANYID AND S.FRPTTYPE=T.FRPTTYPE
+                        INNER JOIN T_CR_DYNAMICENTRY SE ON SE.FID=S.FID INNER JOIN T_CR_DYNAMICITEMDATA SD ON SD.FENTRYID=SE.FENTRYID
+                        WHERE T.FSCOPETYPEID=@FSCOPETYPEID AND T.FSCOPEID=@FSCOPEID AND T.FCYCLEID=@FCYCLEID AND T.FYEAR=@FYEAR AND T.FPERIOD=@FPERIOD
+                        AND S.FYEAR=@FPREYEAR AND S.FPERIOD=@FPREPERIOD AND SD.FITEMID=T_CR_DYNAMICITEMDATA.FITEMID)", paramList);
                 }
-                ForwardPeriod(ctx, paramList);
+                ForwardPeriod(ctx, paramList, target);
             }
         }
 
         /// <summary>
         /// 上期各公司、数据种类的结转项目数据，本期该公司、数据种类没有该项目数据时，连同维度复制到本期报表
         /// </summary>
-        private void ForwardPeriod(Context ctx, SqlParam[] paramList)
+        private void ForwardPeriod(Context ctx, SqlParam[] paramList, SqlParam[] target)
         {
             DynamicObjectCollection sourceRows = DBUtils.ExecuteDynamicObject(ctx, @"SELECT S.FID, E.FENTRYID, D.FITEMID, D.FITEMDATATYPEID, D.FITEMVALUE
                 FROM T_CR_DYNAMICRPT S INNER JOIN T_CR_DYNAMICENTRY E ON E.FID=S.FID INNER JOIN T_CR_DYNAMICITEMDATA D ON D.FENTRYID=E.FENTRYID
@@ -58,7 +62,7 @@ namespace IxbeNo.FIN.CR.App.Core
                 if (Convert.ToInt64(row["FID"]) != sourceId)
                 {
                     sourceId = Convert.ToInt64(row["FID"]);
-                    targetId = GetTargetReport(ctx, sourceId, paramList);
+                    targetId = GetTargetReport(ctx, sourceId, target);
                 }
                 if (Convert.ToInt64(row["FENTRYID"]) != sourceEntryId)
                 {
@@ -79,9 +83,9 @@ namespace IxbeNo.FIN.CR.App.Core
         /// <summary>
         /// 本期与上期报表同公司、数据种类、币别、金额单位的报表，没有则按上期报表新建
         /// </summary>
-        private long GetTargetReport(Context ctx, long sourceId, SqlParam[] paramList)
+        private long GetTargetReport(Context ctx, long sourceId, SqlParam[] target)
         {
-            SqlParam[] reportParams = { paramList[3], paramList[4], new SqlParam("@FID", KDDbType.Int64, sourceId) };
+            SqlParam[] reportParams = target.Append(new SqlParam("@FID", KDDbType.Int64, sourceId)).ToArray();
             long targetId = DBUtils.ExecuteScalar(ctx, @"SELECT T.FID FROM T_CR_DYNAMICRPT S INNER JOIN T_CR_DYNAMICRPT T
                 ON T.FSCOPETYPEID=S.FSCOPETYPEID AND T.FSCOPEID=S.FSCOPEID AND T.FCYCLEID=S.FCYCLEID AND T.FCOMPANYID=S.FCOMPANYID AND T.FRPTTYPE=S.FRPTTYPE
                 AND T.FCURRENCYID=S.FCURRENCYID AND T.FCURRENCYUNITID=S.FCURRENCYUNITID AND T.FYEAR=@FYEAR AND T.FPERIOD=@FPERIOD WHERE S.FID=@FID", 0L, reportParams);
@@ -90,7 +94,7 @@ namespace IxbeNo.FIN.CR.App.Core
                 targetId = NextId(ctx, "FID", "T_CR_DYNAMICRPT");
                 DBUtils.Execute(ctx, @"INSERT INTO T_CR_DYNAMICRPT (FID, FRPTID, FSCOPETYPEID, FSCOPEID, FCOMPANYID, FYEAR, FPERIOD, FCYCLEID, FCURRENCYID, FCURRENCYUNITID, FRPTTYPE)
                     SELECT @FNEWID, FRPTID, FSCOPETYPEID, FSCOPEID, FCOMPANYID, @FYEAR, @FPERIOD, FCYCLEID, FCURRENCYID, FCURRENCYUNITID, FRPTTYPE FROM T_CR_DYNAMICRPT WHERE FID=@FID",
-                    paramList[3], paramList[4], new SqlParam("@FID", KDDbType.Int64, sourceId), new SqlParam("@FNEWID", KDDbType.Int64, targetId));
+                    reportParams.Append(new SqlParam("@FNEWID", KDDbType.Int64, targetId)).ToArray());
             }
             return targetId;
         }
