@@ -4,6 +4,7 @@ using System.Text;
 using Kingdee.BOS;
 using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Util;
+using IxbeNo.FIN.App.Core;
 using IxbeNo.FIN.CR.Common.BusinessEntity;
 
 namespace IxbeNo.FIN.CR.App.Core.QueryItemData
@@ -46,9 +47,15 @@ namespace IxbeNo.FIN.CR.App.Core.QueryItemData
             _from.Append(" ").Append(joinSql);
         }
 
+        /// <summary>
+        /// 追加条件；空条件不追加
+        /// </summary>
         public void Where(string condition)
         {
-            _where.Append(" AND ").Append(condition);
+            if (!string.IsNullOrWhiteSpace(condition))
+            {
+                _where.Append(" AND ").Append(condition);
+            }
         }
 
         public void Where(string condition, string paramName, KDDbType dbType, object value)
@@ -163,10 +170,14 @@ namespace IxbeNo.FIN.CR.App.Core.QueryItemData
         }
 
         /// <summary>
-        /// 建中间表 tableName 并写入查询结果
+        /// 建中间表 tableName 并写入查询结果；dropFirst 时先删除同名表
         /// </summary>
-        public void Run(Context ctx, string tableName)
+        public void Run(Context ctx, string tableName, bool dropFirst = false)
         {
+            if (dropFirst)
+            {
+                CommonFunction.DeleteTempTable(ctx, tableName);
+            }
             DBUtils.Execute(ctx, "CREATE TABLE " + tableName + " (" + string.Join(",", _columns) + ")");
             DBUtils.Execute(ctx, "INSERT INTO " + tableName + " (" + string.Join(",", _fields) + ") SELECT " + string.Join(",", _selects)
                 + " FROM " + _from + _where + " GROUP BY " + string.Join(",", _groupBy), _params.ToArray());

@@ -23,11 +23,7 @@ namespace IxbeNo.FIN.CR.App.Core.QueryItemData
             ItemDataQuery query = QueryCRItemDataService.CreateQuery(ctx, _queryParams, new List<long> { _queryParams.ItemDataTypeId },
                 _queryParams.ScopeTypeId, _queryParams.ScopeId, _queryParams.CompanyId != 0 ? new List<long> { _queryParams.CompanyId } : null);
             query.AddDimensions(_queryParams, "T_CR_DYNAMICDIMEDATA", "T2.FENTRYID");
-            if (isDropTable)
-            {
-                IxbeNo.FIN.App.Core.CommonFunction.DeleteTempTable(ctx, tableName);
-            }
-            query.Run(ctx, tableName);
+            query.Run(ctx, tableName, isDropTable);
         }
     }
 }

@@ -25,15 +25,8 @@ namespace IxbeNo.FIN.CR.App.Core.QueryItemData
                 _queryParams.IsProfitQuery ? _queryParams.ProfitCenterIds : null, out string itemDataTable);
             query.AddDimensions(_queryParams, itemDataTable + "DIME", "A.FENTRYID");
             query.Join(joinSql);
-            if (!string.IsNullOrWhiteSpace(whereSql))
-            {
-                query.Where(whereSql);
-            }
-            if (isDropTable)
-            {
-                IxbeNo.FIN.App.Core.CommonFunction.DeleteTempTable(ctx, tableName);
-            }
-            query.Run(ctx, tableName);
+            query.Where(whereSql);
+            query.Run(ctx, tableName, isDropTable);
         }
     }
 }

@@ -26,10 +26,7 @@ namespace IxbeNo.FIN.CR.App.Core.QueryItemData
             ItemDataQuery query = CreateQuery(ctx, _queryParams, _queryParams.ItemDataTypeIds, _queryParams.AcctSystemId, _queryParams.OrgId,
                 _queryParams.AcctPolicyId, _queryParams.IsProfitQuery ? _queryParams.ProfitCenterIds : null, out _);
             query.Join(joinSql);
-            if (!string.IsNullOrWhiteSpace(whereSql))
-            {
-                query.Where(whereSql);
-            }
+            query.Where(whereSql);
             query.Run(ctx, tableName);
         }
 
