@@ -62,6 +62,10 @@ namespace IxbeNo.FIN.CR.App.Report
 
                 if(kpiInfos.Length > 0)
                 {
+                    if (((DynamicObjectCollection)filter.FilterParameter.CustomFilter["FKPIEntity"]).Count == 0)
+                    {
+                        ((DynamicObjectCollection)filter.FilterParameter.CustomFilter["FKPIEntity"]).Add(new DynamicObject());
+                    }
                     ((DynamicObjectCollection)filter.FilterParameter.CustomFilter["FKPIEntity"])[0]["FKPIID"] = kpiInfos[0];
                     ((DynamicObjectCollection)filter.FilterParameter.CustomFilter["FKPIEntity"])[0]["FKPIID_id"] = kpiInfos[0]["id"];
                 }                

@@ -31,7 +31,7 @@ INSERT INTO T_KPI_KPICALCULATEVALUELIST VALUES (1,11,1,2024,3,30),(1,12,1,2024,3
         }
 
         [Fact]
-        public void OpenParameterReplacesAccountingSystemAndFirstKpi()
+        public void OpenParameterReplacesAccountingSystemAndFirstKpiOrAddsIt()
         {
             Db.Load(Rows);
             string[] lines = Db.Run("KPIValueListService", @"{ ""CustomFilter"": { ""AcctSysID_id"": 2, ""Year"": 2024, ""Period"": 0,
@@ -39,6 +39,11 @@ INSERT INTO T_KPI_KPICALCULATEVALUELIST VALUES (1,11,1,2024,3,30),(1,12,1,2024,3
                 ""OpenParameter"": { ""AcctSystemID"": 1, ""KPIID"": ""1"" } }");
 
             Assert.Equal(new[] { "毛利率\t总公司\t11\t1\t2024\t3\t30.00\t%", "毛利率\t总公司\t11\t1\t2024\t4\t88.00\t%" }, lines[2..]);
+
+            lines = Db.Run("KPIValueListService", @"{ ""CustomFilter"": { ""AcctSysID_id"": 1, ""Year"": 2024, ""Period"": 3,
+                ""FORGEntity"": [ { ""FOrgID_id"": 102 } ], ""FKPIEntity"": [] }, ""OpenParameter"": { ""KPIID"": ""2"" } }");
+
+            Assert.Equal(new[] { "销售额\t分公司\t12\t1\t2024\t3\t2000.00\t " }, lines[2..]);
         }
     }
 }
