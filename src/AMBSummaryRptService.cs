@@ -64,10 +64,10 @@ namespace IxbeNo.FIN.CR.App.Report
             param = filter.FilterParameter.CustomFilter;
             var dySample = param[SAMPLERPT] as DynamicObject;
             //报表方案
-            titles.AddTitle(KEY_FRPTSAMPLE, ((dySample["Name"])).ToString());
+            titles.AddTitle(KEY_FRPTSAMPLE, dySample["Name"].ToString());
             //填报版本
-            int cylid = Convert.ToInt32((param["CYCLEID"]));
-            switch (cylid)
+            int cycleId = Convert.ToInt32(param["CYCLEID"]);
+            switch (cycleId)
             {
                 case (int)KDSEnums.enuCycle.Day:
                     var dtDate = Convert.ToDateTime(param["RPTDATE"]);
@@ -77,15 +77,15 @@ namespace IxbeNo.FIN.CR.App.Report
                     break;
                 case (int)KDSEnums.enuCycle.Month:
                 case (int)KDSEnums.enuCycle.Quarter:
-                    titles.AddTitle(KEY_FTTITLEDATE, ((param["RPTYEAR"])).ToString() + year + ((param["RPTPERIOD"])).ToString() + ResManager.LoadKDString("期", "003285000018214"/**期**/,SubSystemType.FIN));
+                    titles.AddTitle(KEY_FTTITLEDATE, param["RPTYEAR"].ToString() + year + param["RPTPERIOD"].ToString() + ResManager.LoadKDString("期", "003285000018214"/**期**/,SubSystemType.FIN));
                     break;
                 case (int)KDSEnums.enuCycle.Year:
-                    titles.AddTitle(KEY_FTTITLEDATE, ((param["RPTYEAR"])).ToString() + year);
+                    titles.AddTitle(KEY_FTTITLEDATE, param["RPTYEAR"].ToString() + year);
                     break;
             }
             //金额单位
             var dyCurrency = param["CURRENCYID"] as DynamicObject;
-            titles.AddTitle(KEY_FCURRENCYID, ((dyCurrency["Name"])).ToString());
+            titles.AddTitle(KEY_FCURRENCYID, dyCurrency["Name"].ToString());
             return titles;
         }
 
@@ -102,7 +102,7 @@ namespace IxbeNo.FIN.CR.App.Report
             //数据
             DataTable dTable = GetCurReportData(filter);
 
-            // ShowDirect must be read before BulidProfitCenter and CreateDynamicTempTable. Both
+            // ShowDirect must be read before BuildProfitCenter and CreateDynamicTempTable. Both
             // check it: subtotal and total rows are built only when it is 0, and the frow column
             // is created only when it is 1.
             ShowDirect = Convert.ToInt32(param["DIRECTION"]);
@@ -110,13 +110,13 @@ namespace IxbeNo.FIN.CR.App.Report
             #region 处理利润中心
             // This rewrites dTable in place. It replaces p_pn with one text column per hierarchy
             // level and may append total and subtotal rows before the bulk insert.
-            BulidProfitCenter(dTable, profitSystemId);
+            BuildProfitCenter(dTable, profitSystemId);
             #endregion
 
             #region 动态建临时表
             // The flags samePeriod, previousPeriod and previousPeriodYear, and the subtotal and
             // total switches, are only set inside GetCurReportData. The temp table columns,
-            // BulidProfitCenter and the pivot fields below all branch on them, so the data must be
+            // BuildProfitCenter and the pivot fields below all branch on them, so the data must be
             // fetched before any of these steps run.
             this.CreateDynamicTempTable(tableName, dTable);
             dTable.TableName = tableName;
@@ -136,7 +136,7 @@ namespace IxbeNo.FIN.CR.App.Report
                 foreach (DataColumn dataColumn in dTable.Columns)
                 {
                     // Every generated hierarchy column and p_pnn start with "p_p", so each level
-                    // becomes its own column field. p_pn was removed in BulidProfitCenter, so it
+                    // becomes its own column field. p_pn was removed in BuildProfitCenter, so it
                     // never reaches this point.
                     if (dataColumn.ColumnName.ToUpperInvariant().StartsWith("P_P"))
                     {
@@ -147,7 +147,7 @@ namespace IxbeNo.FIN.CR.App.Report
                         // 动态生成列字段
                         // 参数1：字段
                         // 参数2：排序顺序，从小到大排序
-                        var profitCol = PivotReportSettingInfo.CreateColumnSettingField((Field)profitNameCol, 0);
+                        var profitCol = PivotReportSettingInfo.CreateColumnSettingField(profitNameCol, 0);
                         profitCol.IsShowTotal = false;
                         profitCol.IsAllowDrag = false;
                         SettingInfo.ColTitleFields.Add(profitCol);
@@ -167,11 +167,11 @@ namespace IxbeNo.FIN.CR.App.Report
                 // 参数2：排序顺序，从小到大排序
                 // 参数3： 取平均值、总数或最大值
                 // 参数4： 金额格式   如：#,##0.#### ，只有数值字段需要
-                var IDThisPeriod = PivotReportSettingInfo.CreateDataSettingField(thisPeriod, 0, GroupSumType.SUM, digits);
-                IDThisPeriod.IsAllowDrag = false;
-                IDThisPeriod.IsShowTotal = false;
-                SettingInfo.AggregateFields.Add(IDThisPeriod);
-                SettingInfo.SelectedFields.Add(IDThisPeriod);
+                var thisPeriodDataSetting = PivotReportSettingInfo.CreateDataSettingField(thisPeriod, 0, GroupSumType.SUM, digits);
+                thisPeriodDataSetting.IsAllowDrag = false;
+                thisPeriodDataSetting.IsShowTotal = false;
+                SettingInfo.AggregateFields.Add(thisPeriodDataSetting);
+                SettingInfo.SelectedFields.Add(thisPeriodDataSetting);
 
                 if (samePeriod)
                 {
@@ -239,7 +239,7 @@ namespace IxbeNo.FIN.CR.App.Report
                 rowColumn.Key = "frow";
                 rowColumn.FieldName = "frow";
                 rowColumn.Name = new LocaleValue(ResManager.LoadKDString("序号", "003285000025149"/**序号**/, SubSystemType.FIN));
-                var rowSetting = PivotReportSettingInfo.CreateColumnSettingField((Field)rowColumn, 0);
+                var rowSetting = PivotReportSettingInfo.CreateColumnSettingField(rowColumn, 0);
                 rowSetting.IsAllowDrag = false;
                 rowSetting.IsShowTotal = false;
                 SettingInfo.RowTitleFields.Add(rowSetting);
@@ -261,7 +261,7 @@ namespace IxbeNo.FIN.CR.App.Report
                 itemType.Key = "FTYPENAME";
                 itemType.FieldName = "FTYPENAME";
                 itemType.Name = new LocaleValue(ResManager.LoadKDString("项目数据类型", "003285000011728"/**项目数据类型**/, SubSystemType.FIN));
-                var itemTypeSetting = PivotReportSettingInfo.CreateColumnSettingField((Field)itemType, 2);
+                var itemTypeSetting = PivotReportSettingInfo.CreateColumnSettingField(itemType, 2);
                 itemTypeSetting.IsShowTotal = false;
                 itemTypeSetting.IsAllowDrag = false;
                 SettingInfo.RowTitleFields.Add(itemTypeSetting);
@@ -282,7 +282,7 @@ namespace IxbeNo.FIN.CR.App.Report
                         // 动态生成列字段
                         // 参数1：字段
                         // 参数2：排序顺序，从小到大排序
-                        var profitCol = PivotReportSettingInfo.CreateColumnSettingField((Field)profitNameCol, 0);
+                        var profitCol = PivotReportSettingInfo.CreateColumnSettingField(profitNameCol, 0);
                         profitCol.IsShowTotal = false;
                         profitCol.IsAllowDrag = false;
                         SettingInfo.RowTitleFields.Add(profitCol);
@@ -301,11 +301,11 @@ namespace IxbeNo.FIN.CR.App.Report
                 // 参数2：排序顺序，从小到大排序
                 // 参数3： 取平均值、总数或最大值
                 // 参数4： 金额格式   如：#,##0.#### ，只有数值字段需要
-                var IDThisPeriod = PivotReportSettingInfo.CreateDataSettingField(thisPeriod, 0, GroupSumType.SUM, digits);
-                IDThisPeriod.IsAllowDrag = false;
-                IDThisPeriod.IsShowTotal = false;
-                SettingInfo.AggregateFields.Add(IDThisPeriod);
-                SettingInfo.SelectedFields.Add(IDThisPeriod);
+                var thisPeriodDataSetting = PivotReportSettingInfo.CreateDataSettingField(thisPeriod, 0, GroupSumType.SUM, digits);
+                thisPeriodDataSetting.IsAllowDrag = false;
+                thisPeriodDataSetting.IsShowTotal = false;
+                SettingInfo.AggregateFields.Add(thisPeriodDataSetting);
+                SettingInfo.SelectedFields.Add(thisPeriodDataSetting);
 
                 if (samePeriod)
                 {
@@ -384,7 +384,7 @@ namespace IxbeNo.FIN.CR.App.Report
                 itemType.Key = "FTYPENAME";
                 itemType.FieldName = "FTYPENAME";
                 itemType.Name = new LocaleValue(ResManager.LoadKDString("项目数据类型", "003285000011728"/**项目数据类型**/, SubSystemType.FIN));
-                var itemTypeSetting = PivotReportSettingInfo.CreateColumnSettingField((Field)itemType, 0);
+                var itemTypeSetting = PivotReportSettingInfo.CreateColumnSettingField(itemType, 0);
                 itemTypeSetting.IsShowTotal = false;
                 itemTypeSetting.IsAllowDrag = false;
                 SettingInfo.ColTitleFields.Add(itemTypeSetting);
@@ -404,30 +404,30 @@ namespace IxbeNo.FIN.CR.App.Report
             // 报表下的动态列明细表，跟随方案设置而存在，可能有【人力资源明细表】【人工费明细表】等，通过方案明细表获者具体的表名
             // 整个报表的计算方式即汇总方式(当月,[本单位、本单位及下级单位])，均是通过途径对这个表设置查询条件去，最后把结果填充到报表上
             // 报表体的性质是只读的，其数据的变更只能在相应的填报界面去修改
-            if ((null == param))
+            if (null == param)
             {
                 param = filter.FilterParameter.CustomFilter;
             }
             // 来自基础资料库的一行信息，
-            long profitSystemId =  Convert.ToInt64(param["PROFITSYSTEM_Id"]);
-            string templateID =   ((param["SAMPLERPT_Id"])).ToString();
-            string sheetName = ((param["TABLS"])).ToString();
-            int cylid = Convert.ToInt32((param["CYCLEID"]));
+            long profitSystemId = Convert.ToInt64(param["PROFITSYSTEM_Id"]);
+            string templateID = param["SAMPLERPT_Id"].ToString();
+            string sheetName = param["TABLS"].ToString();
+            int cycleId = Convert.ToInt32(param["CYCLEID"]);
             int year = 0, period = 0;
-            switch (cylid)
+            switch (cycleId)
             {
                 case (int)KDSEnums.enuCycle.Day:
                     var dtDate = Convert.ToDateTime(param["RPTDATE"]);
                     year = dtDate.Year;
-                    period = Convert.ToInt32((param["RPTPERIOD"]));
+                    period = Convert.ToInt32(param["RPTPERIOD"]);
                     break;
                 default:
-                    year =  Convert.ToInt32((param["RPTYEAR"]));
-                    period = Convert.ToInt32(((param["RPTPERIOD"])));
+                    year = Convert.ToInt32(param["RPTYEAR"]);
+                    period = Convert.ToInt32(param["RPTPERIOD"]);
                     break;
             }
             var dataVersion = ServiceFactory.GetKDSCommonService(ctx).GetItemDataFiledYear(ctx, year);
-            ItemDataFileTableModel  itemDataFileTableModel = new ItemDataFileTableModel (dataVersion);
+            ItemDataFileTableModel itemDataFileTableModel = new ItemDataFileTableModel(dataVersion);
             long currencyId = Convert.ToInt64(param["CURRENCYID_Id"]);
             int amountUnit = Convert.ToInt32(param["AMOUNTUNIT"]);
             //处理按报表项目过滤
@@ -436,7 +436,7 @@ namespace IxbeNo.FIN.CR.App.Report
             long[] itemArr = null;
             if (rptItem.Count > 0)
             {
-                itemArr = rptItem.Select(p => Convert.ToInt64(p["RPTITEM_Id"])).Distinct().ToArray<long>();
+                itemArr = rptItem.Select(p => Convert.ToInt64(p["RPTITEM_Id"])).Distinct().ToArray();
                 // The selected report items are passed as one table-valued parameter, @FID, and
                 // joined as IDS. They are de-duplicated first, so the same item picked twice does
                 // not duplicate amounts.
@@ -449,9 +449,9 @@ namespace IxbeNo.FIN.CR.App.Report
             // The previous-period and prior-year clauses widen the period filter with OR. The
             // extra rows are used only for the comparison columns and are deleted again before the
             // table is returned.
-            string pP = previousPeriod ? " OR (A.FYEAR=@FYEAR1 AND A.FPERIOD=@FPERIOD1)" : string.Empty;
+            string comparePeriodWhere = previousPeriod ? " OR (A.FYEAR=@FYEAR1 AND A.FPERIOD=@FPERIOD1)" : string.Empty;
             previousPeriodYear = Convert.ToBoolean(param["PREVIOUSPERIODYEAR"]);
-            pP += previousPeriodYear ? " OR (A.FYEAR=@FYEAR2 AND A.FPERIOD=@FPERIOD2)" : string.Empty;
+            comparePeriodWhere += previousPeriodYear ? " OR (A.FYEAR=@FYEAR2 AND A.FPERIOD=@FPERIOD2)" : string.Empty;
 
             showSubTotal = Convert.ToBoolean(param["SHOWSUBTOTAL"]);
             showAllTotal = Convert.ToBoolean(param["SHOWALLTOTAL"]);
@@ -472,7 +472,7 @@ namespace IxbeNo.FIN.CR.App.Report
                             LEFT JOIN T_BD_RPTITEM EM ON EM.FITEMID=A.FRPTITEMID {1}
                             LEFT JOIN T_BD_RPTITEM_L EM_L ON  EM_L.FITEMID=EM.FITEMID AND EM_L.FLOCALEID=@FLCID
                             WHERE A.FSHEETNAME=@FSHEETNAME AND T.FRPTTYPE=51 AND ((A.FYEAR=@FYEAR AND A.FPERIOD=@FPERIOD) {2}) AND A.FCYCLEID=@FCYCLEID AND A.FCURRENCYID=@FCURRENCYID 
-                            AND A.FCURRUNITID=@FCURRUNITID", levelWhere, rptItemWhere, pP, itemDataFileTableModel.KDS_RptItemData));
+                            AND A.FCURRUNITID=@FCURRUNITID", levelWhere, rptItemWhere, comparePeriodWhere, itemDataFileTableModel.KDS_RptItemData));
             strSql.Append(" GROUP BY W.FPROFITCENTERID,W.FNAME,A.FRPTITEMID,EM_L.FRPTSHOWNAME,A.FYEAR,A.FPERIOD,TYPEL.FNAME,A.FROW");
             strSql.Append(" ORDER BY FROW");
             List<SqlParam> sqlParam = new List<SqlParam>();
@@ -496,14 +496,14 @@ namespace IxbeNo.FIN.CR.App.Report
             sqlParam.Add(new SqlParam("@FSHEETNAME", KDDbType.String, sheetName));
             sqlParam.Add(new SqlParam("@FYEAR", KDDbType.Int16, year));
             sqlParam.Add(new SqlParam("@FPERIOD", KDDbType.Int16, period));
-            // ret is computed even when previousPeriod is off. The zero-row fill below always
-            // reads it, and with the option off that query returned no previous-period rows, so
-            // the fill adds nothing.
-            Tuple<int, int> ret = CommonHelper.GetPreviousYearAndPeriod((KDSEnums.enuCycle)cylid, year, period);
+            // previousYearPeriod is computed even when previousPeriod is off. The zero-row fill
+            // below always reads it, and with the option off that query returned no
+            // previous-period rows, so the fill adds nothing.
+            Tuple<int, int> previousYearPeriod = CommonHelper.GetPreviousYearAndPeriod((KDSEnums.enuCycle)cycleId, year, period);
             if (previousPeriod)
             {
-                sqlParam.Add(new SqlParam("@FYEAR1", KDDbType.Int16, ret.Item1));
-                sqlParam.Add(new SqlParam("@FPERIOD1", KDDbType.Int16, ret.Item2));
+                sqlParam.Add(new SqlParam("@FYEAR1", KDDbType.Int16, previousYearPeriod.Item1));
+                sqlParam.Add(new SqlParam("@FPERIOD1", KDDbType.Int16, previousYearPeriod.Item2));
             }
 
             if (previousPeriodYear)
@@ -513,7 +513,7 @@ namespace IxbeNo.FIN.CR.App.Report
                 sqlParam.Add(new SqlParam("@FYEAR2", KDDbType.Int16, year - 1));
                 sqlParam.Add(new SqlParam("@FPERIOD2", KDDbType.Int16, period));
             }
-            sqlParam.Add(new SqlParam("@FCYCLEID", KDDbType.Int16, cylid));
+            sqlParam.Add(new SqlParam("@FCYCLEID", KDDbType.Int16, cycleId));
             sqlParam.Add(new SqlParam("@FCURRENCYID", KDDbType.Int64, currencyId));
             sqlParam.Add(new SqlParam("@FCURRUNITID", KDDbType.Int16, amountUnit));
             var dTable = DBUtils.ExecuteDataSet(ctx, strSql.ToString(), sqlParam).Tables[0];
@@ -526,17 +526,17 @@ namespace IxbeNo.FIN.CR.App.Report
             // The key is profit centre, item and data type joined by "_". The split below relies
             // on the data type name containing no "_".
             var thisDataItems = thisPeriodData.Select(thisPeriod => thisPeriod["p_pn"].ToString() + "_" + thisPeriod["d_dn"].ToString() + "_" + thisPeriod["FTYPENAME"].ToString()).Distinct().ToList();  //项目级别及项目数据类型去重
-            var prePeriodRows = dataItem.Where(prePeriod => Convert.ToInt32(prePeriod["FYEAR"]) == ret.Item1 && Convert.ToInt32(prePeriod["FPERIOD"]) == ret.Item2);
+            var prePeriodRows = dataItem.Where(prePeriod => Convert.ToInt32(prePeriod["FYEAR"]) == previousYearPeriod.Item1 && Convert.ToInt32(prePeriod["FPERIOD"]) == previousYearPeriod.Item2);
             var preDataItems = prePeriodRows.Select(prePeriod => prePeriod["p_pn"].ToString() + "_" + prePeriod["d_dn"].ToString() + "_" + prePeriod["FTYPENAME"].ToString()).Distinct().ToList();   //项目级别及项目数据类型去重
             // When a centre/item/type has a previous-period amount but none in the queried period,
             // a current-period row with amount 0 is added. Without it, the previous-period value
             // would have no row to attach to and would vanish from the report.
-            foreach (var dataItems in preDataItems.Where(preData => !thisDataItems.Contains(preData)))
+            foreach (var missingKey in preDataItems.Where(preData => !thisDataItems.Contains(preData)))
             {
-                var sArr = dataItems.Split('_');
+                var keyParts = missingKey.Split('_');
                 //表示上期不为空，同期数据为空
-                var tmp = dataItem.Where(p => p["p_pn"].ToString() == sArr[0] && p["d_dn"].ToString() == sArr[1] && p["FTYPENAME"].ToString() == sArr[2] && Convert.ToInt32(p["FYEAR"]) == ret.Item1 && Convert.ToInt32(p["FPERIOD"]) == ret.Item2);
-                var prevePreDr = tmp.Select(dr =>
+                var prePeriodMatches = dataItem.Where(p => p["p_pn"].ToString() == keyParts[0] && p["d_dn"].ToString() == keyParts[1] && p["FTYPENAME"].ToString() == keyParts[2] && Convert.ToInt32(p["FYEAR"]) == previousYearPeriod.Item1 && Convert.ToInt32(p["FPERIOD"]) == previousYearPeriod.Item2);
+                var zeroRow = prePeriodMatches.Select(dr =>
                 {
                     var drHaveZero = dTable.NewRow();
                     drHaveZero["p_pn"] = dr["p_pn"];
@@ -550,9 +550,9 @@ namespace IxbeNo.FIN.CR.App.Report
                     drHaveZero["frow"] = dr["frow"];
                     return drHaveZero;
                 }).FirstOrDefault();
-                // Each tmp query matches at least one row here, since its key came from
+                // prePeriodMatches holds at least one row here, since its key came from
                 // prePeriodRows. So FirstOrDefault returns a row and not null.
-                dTable.Rows.Add(prevePreDr);
+                dTable.Rows.Add(zeroRow);
             }
 
             //同期比：各利润中心占同一报表项目合计的比例
@@ -613,7 +613,7 @@ namespace IxbeNo.FIN.CR.App.Report
                 dTable.Columns[prePeriodData].SetOrdinal(colIndex + 4);
                 dTable.Columns.Add(prePeriodRate, typeof(decimal));
                 dTable.Columns[prePeriodRate].SetOrdinal(colIndex + 5);
-                var preSums = dataItem.Where(x => Convert.ToInt32(x["FYEAR"]) == ret.Item1 && Convert.ToInt32(x["FPERIOD"]) == ret.Item2)
+                var preSums = dataItem.Where(x => Convert.ToInt32(x["FYEAR"]) == previousYearPeriod.Item1 && Convert.ToInt32(x["FPERIOD"]) == previousYearPeriod.Item2)
                     .Select(x => new PreSumCal { Profit = x.Field<int>("p_pn"), Item = x.Field<int>("d_dn"), ItemType = x.Field<string>("FTYPENAME"), Amount = x.Field<decimal>("famount") }).ToList();
                 foreach (DataRow drThis in thisPeriodData)
                 {
@@ -717,14 +717,13 @@ namespace IxbeNo.FIN.CR.App.Report
         /// <param name="dataResult"></param>
         /// <param name="profitSystemId"></param>
         /// <returns></returns>
-        private DataTable BulidProfitCenter(DataTable dataResult, long profitSystemId)
+        private DataTable BuildProfitCenter(DataTable dataResult, long profitSystemId)
         {
             FormMetadata profitMeta = (FormMetadata)MetaDataServiceHelper.Load(ctx, "BD_ProfitSystem");
             DynamicObject profitSystemDy = BusinessDataServiceHelper.LoadFromCache(ctx, new object[]
             {
                 profitSystemId
-            }, profitMeta.BusinessInfo.GetDynamicObjectType()).FirstOrDefault<DynamicObject>();
-            Type type = typeof(string);
+            }, profitMeta.BusinessInfo.GetDynamicObjectType()).FirstOrDefault();
             DynamicObjectCollection dyColProfit = profitSystemDy["ProfitCenterEntity"] as DynamicObjectCollection;
 
             // This is the set of distinct profit centres that have data. Each centre's ancestor
@@ -737,38 +736,38 @@ namespace IxbeNo.FIN.CR.App.Report
             //先找到利润中心最大的那个利润中心并得到它的下级利润中心数量（树结构）
             foreach (long i in maxProfit)
             {
-                var ltMaxProfit_temp = new List<long>();
+                var parentChain = new List<long>();
                 // GetMaxColumn fills the list with the parent, grandparent and so on, always
                 // ending with 0. For example, centre 5 under 3, with 3 at the top, yields [3, 0].
-                GetMaxColumn(i, dyColProfit, ltMaxProfit_temp);
+                GetMaxColumn(i, dyColProfit, parentChain);
 
                 //跟最大值相比较
-                if (ltMaxProfit_temp.Count > ltMaxProfit.Count)
+                if (parentChain.Count > ltMaxProfit.Count)
                 {
                     // Only the longest ancestor chain is kept, so the report gets as many level
                     // columns as the deepest centre needs. Shallower centres leave some levels
                     // empty.
-                    ltMaxProfit = ltMaxProfit_temp;
+                    ltMaxProfit = parentChain;
                 }
             }
 
             //利润中心列存在多个利润中心节点？？
             Dictionary<string, string> dicProfit = new Dictionary<string, string>();
             //p_p0 是数据表中存在的特定字段。
-            dicProfit.Add("p_p0", ((profitSystemDy[ "Name"])).ToString());
-            var parentProfits = dyColProfit.Select(p => Convert.ToInt64((p["ParentProfitCenterId_Id"]))).Where(w => w != 0).Distinct().ToList();
+            dicProfit.Add("p_p0", profitSystemDy["Name"].ToString());
+            var parentProfits = dyColProfit.Select(p => Convert.ToInt64(p["ParentProfitCenterId_Id"])).Where(w => w != 0).Distinct().ToList();
             foreach (var parentProfit in parentProfits)
             {
                 // This maps "p_p" plus each parent id to that parent's name, used later to turn
                 // the ids stored in level cells into names.
-                dicProfit.Add(string.Format("p_p{0}", parentProfit ), dyColProfit.Where(p => Convert.ToInt64(p["Id"]) == parentProfit).Select(w => w["ProfitCenterName"].ToString()).FirstOrDefault());
+                dicProfit.Add(string.Format("p_p{0}", parentProfit), dyColProfit.Where(p => Convert.ToInt64(p["Id"]) == parentProfit).Select(w => w["ProfitCenterName"].ToString()).FirstOrDefault());
             }
 
             var proColIndex = dataResult.Columns["p_pn"].Ordinal;
             //在获取最大下级节点信息后，添加列至报表数据集，最大下级节点数量
             foreach (long s in ltMaxProfit)
             {
-                dataResult.Columns.Add(string.Format("p_p{0}", s.ToString()), type);
+                dataResult.Columns.Add(string.Format("p_p{0}", s.ToString()), typeof(string));
                 // The level columns are inserted right after p_pn, in chain order from the nearest
                 // parent up to p_p0.
                 dataResult.Columns[string.Format("p_p{0}", s.ToString())].SetOrdinal(proColIndex = proColIndex + 1);
@@ -789,18 +788,18 @@ namespace IxbeNo.FIN.CR.App.Report
                     if (drNum[i] != DBNull.Value)
                     {
                         // p_pn是一个利润中心的id  drNum是工作表中一行的数据，取出id的这一列数据。
-                        var proColName = dyColProfit.Where(p => System.Convert.ToInt64(p["Id"]) == System.Convert.ToInt64(drNum[i])).Select(w => w["ParentProfitCenterId_Id"].ToString()).FirstOrDefault();
+                        var proColName = dyColProfit.Where(p => Convert.ToInt64(p["Id"]) == Convert.ToInt64(drNum[i])).Select(w => w["ParentProfitCenterId_Id"].ToString()).FirstOrDefault();
 
-                        if (dataResult.Columns.Contains(("p_p" + proColName)))
+                        if (dataResult.Columns.Contains("p_p" + proColName))
                         {
-                            drNum[("p_p" + proColName)]= proColName;
+                            drNum["p_p" + proColName] = proColName;
                         }
                         else
                         {
                             // If the parent has no column of its own, the parent id goes into a
                             // column whose id has an ancestor chain of the same length. That is a
                             // column at the same depth.
-                            var sameParentCol = GetSameParentProfit(System.Convert.ToInt64(proColName), dataResult, dyColProfit);
+                            var sameParentCol = GetSameParentProfit(Convert.ToInt64(proColName), dataResult, dyColProfit);
                             drNum[sameParentCol] = proColName;
                         }
                     }
@@ -831,7 +830,7 @@ namespace IxbeNo.FIN.CR.App.Report
             // Level columns then read from the root downwards, ahead of p_pnn.
             for (int i = ltMaxProfit.Count; i > 0; i--)
             {
-                dataResult.Columns[("p_p" + ltMaxProfit[i - 1].ToString())].SetOrdinal(ltMaxProfit.Count - i);
+                dataResult.Columns["p_p" + ltMaxProfit[i - 1].ToString()].SetOrdinal(ltMaxProfit.Count - i);
             }
             //处理小计，不然会出现sql错误
             int maxLength = dataResult.Columns[p_pnn].Ordinal;
@@ -865,12 +864,12 @@ namespace IxbeNo.FIN.CR.App.Report
 
             #region 处理小计合计的时候不要往表格中插入新行
             //只有直接下级，才添加小计合计
-            IEnumerable<DataRow> drs1 = null;
+            IEnumerable<DataRow> totalRows = null;
             // Grand total rows are built only in row layout. There is one per report item and data
             // type, with "合计" in p_p0.
             if (this.ShowDirect == 0 && showAllTotal)
             {
-                drs1 = dataResult.AsEnumerable().GroupBy(r => new
+                totalRows = dataResult.AsEnumerable().GroupBy(r => new
                 {
                     //按报表项目、数据类型分组
                     FRPTSHOWNAME = r["FRPTSHOWNAME"].ToString(),
@@ -919,7 +918,7 @@ namespace IxbeNo.FIN.CR.App.Report
 
                     return dr;
                 });
-                foreach (var dr in drs1)
+                foreach (var dr in totalRows)
                 {
                     dataResult.Rows.Add(dr);
                 }
@@ -930,11 +929,10 @@ namespace IxbeNo.FIN.CR.App.Report
                 // The row layout does not use frow. It is removed so the table matches the temp
                 // table DynamicTempTable creates, which has no frow.
                 dataResult.Columns.Remove("frow");
-                var tmp = dataResult;
                 var tempTableName = CommonFunction.GetTempTableName(ctx);
-                DynamicTempTable(tempTableName, tmp);
-                tmp.TableName = tempTableName;
-                DBUtils.BulkInserts(ctx, tmp);
+                DynamicTempTable(tempTableName, dataResult);
+                dataResult.TableName = tempTableName;
+                DBUtils.BulkInserts(ctx, dataResult);
 
                 var sb = new StringBuilder();
                 List<string> colNames = new List<string>();
@@ -1065,7 +1063,7 @@ namespace IxbeNo.FIN.CR.App.Report
                 var rptMaxLength = filterFrow.Count.ToString().Length;
                 for (int i = 1; i <= filterFrow.Count; i++)
                 {
-                    keys.Add(filterFrow[i - 1], (long)i);
+                    keys.Add(filterFrow[i - 1], i);
                 }
                 long rptKey = 0;
                 foreach (DataRow dr in dataResult.Rows)
@@ -1080,23 +1078,23 @@ namespace IxbeNo.FIN.CR.App.Report
             var profitLists = GetProfitColumns(dataResult);
             profitLists.Add(p_pnn);
 
-            var flagX = false;
+            var labelPlaced = false;
             // In each row, the first empty level cell takes the value from p_pnn and every later
             // cell is cleared. Each row then shows its label once, at the depth where its branch
             // ends.
             foreach (DataRow dr in dataResult.Rows)
             {
-                flagX = false;
+                labelPlaced = false;
                 for (int i = 0; i < profitLists.Count; i++)
                 {
-                    if ((ObjectUtils.IsNullOrEmptyOrWhiteSpace(dr[i])) && !flagX)
+                    if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(dr[i]) && !labelPlaced)
                     {
                         dr[i] = dr[p_pnn];
-                        flagX = true;
+                        labelPlaced = true;
                         continue;
                     }
 
-                    if (flagX)
+                    if (labelPlaced)
                     {
                         dr[i] = string.Empty;
                     }
@@ -1215,7 +1213,7 @@ namespace IxbeNo.FIN.CR.App.Report
         /// </summary>
         private void GetMaxColumn(long profit, DynamicObjectCollection dyProfit, List<long> ltMaxProfit)
         {
-            long maxProfit = dyProfit.Where(w => System.Convert.ToInt64((w["Id"])) == profit).Select(p => Convert.ToInt64((p["ParentProfitCenterId_Id"]))).FirstOrDefault();
+            long maxProfit = dyProfit.Where(w => Convert.ToInt64(w["Id"]) == profit).Select(p => Convert.ToInt64(p["ParentProfitCenterId_Id"])).FirstOrDefault();
             ltMaxProfit.Add(maxProfit);
 
             if (maxProfit != 0)
@@ -1256,7 +1254,7 @@ namespace IxbeNo.FIN.CR.App.Report
         /// <summary>
         /// 小计
         /// </summary>
-        private  string subTotal = ResManager.LoadKDString("小计", "003285000025151"/**小计**/,SubSystemType.FIN);
+        private string subTotal = ResManager.LoadKDString("小计", "003285000025151"/**小计**/,SubSystemType.FIN);
 
         /// <summary>
         /// 合计
