@@ -36,7 +36,7 @@ namespace IxbeNo.FIN.CR.App.Report
             reportHeader.AddChild("FScope", new LocaleValue(ResManager.LoadKDString("合并范围", "003285000011714", SubSystemType.FIN), LocaleId)).ColIndex = _currentColIndex++;
 
             //添加公司编码、公司名称
-            reportHeader.AddChild("FCompanyNumber", new LocaleValue(ResManager.LoadKDString("公司编码", "003285000011715", SubSystemType.FIN), LocaleId)).ColIndex = _currentColIndex++; ;
+            reportHeader.AddChild("FCompanyNumber", new LocaleValue(ResManager.LoadKDString("公司编码", "003285000011715", SubSystemType.FIN), LocaleId)).ColIndex = _currentColIndex++;
             reportHeader.AddChild("FCompanyName", new LocaleValue(ResManager.LoadKDString("公司名称", "003285000011716", SubSystemType.FIN), LocaleId)).ColIndex = _currentColIndex++;
         }
 
@@ -44,7 +44,7 @@ namespace IxbeNo.FIN.CR.App.Report
         /// Builds one parent column with a name and a number child for each expanded dimension, two
         /// columns per dimension.
         /// </summary>
-        protected override void CombineDimesionColTitle(ReportHeader header, string idPrefix, string combineTitle)
+        protected override void CombineDimensionColTitle(ReportHeader header, string idPrefix, string combineTitle)
         {
             ListHeader ParentItem = header.AddChild();
             ParentItem.ColIndex = this._currentColIndex++;
@@ -79,7 +79,7 @@ namespace IxbeNo.FIN.CR.App.Report
 
             QueryCRDItemDataService queryItemDataService = new QueryCRDItemDataService(_queryCrdItemDataParams);
             // This depends on _queryCrdItemDataParams being set by the line above;
-            // CombineDimesionColTitle and InsertToBosTable read it too.
+            // CombineDimensionColTitle and InsertToBosTable read it too.
             queryItemDataService.QueryDItemDataToTmpTable(Context, strFromTempTable, true);
         }
 

@@ -72,7 +72,7 @@ namespace IxbeNo.FIN.CR.App.Report
             }
 
             //添加公司编码、公司名称
-            reportHeader.AddChild("FCompanyNumber", new LocaleValue(ResManager.LoadKDString("公司编码", "003285000011715", SubSystemType.FIN), LocaleId)).ColIndex = _currentColIndex++; ;
+            reportHeader.AddChild("FCompanyNumber", new LocaleValue(ResManager.LoadKDString("公司编码", "003285000011715", SubSystemType.FIN), LocaleId)).ColIndex = _currentColIndex++;
             reportHeader.AddChild("FCompanyName", new LocaleValue(ResManager.LoadKDString("公司名称", "003285000011716", SubSystemType.FIN), LocaleId)).ColIndex = _currentColIndex++;
 
             //数据种类名称（合并数、个别数）
@@ -139,7 +139,7 @@ namespace IxbeNo.FIN.CR.App.Report
             }
             // This line throws if ItemDataTypeIds is null, because the cast and Select run without
             // a check; the Cast<long> also throws unless each id is already boxed as a long.
-            queryItemDataParams.ItemDataTypeIds = ((DynamicObjectCollection)customFilter["ItemDataTypeIds"]).Select(p => (object)p["ItemDataTypeIds_Id"]).Cast<long>().ToList();//项目数据类型Id
+            queryItemDataParams.ItemDataTypeIds = ((DynamicObjectCollection)customFilter["ItemDataTypeIds"]).Select(p => p["ItemDataTypeIds_Id"]).Cast<long>().ToList();//项目数据类型Id
             int rptType = Convert.ToInt32(customFilter["RptType"]);//数据种类
 
             // A positive data type selects only that type; 0 or a negative value queries 14, 15

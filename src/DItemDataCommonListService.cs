@@ -17,7 +17,7 @@ namespace IxbeNo.FIN.CR.App.Report
     {
         #region 参数定义
         /// <summary>
-        /// Must be set before headers are built, because CombineDimesionColTitle reads its
+        /// Must be set before headers are built, because CombineDimensionColTitle reads its
         /// DItemFlexInfoList without a null check.
         /// </summary>
         protected QueryDItemDataBaseParams _queryDItemDataBaseParams;
@@ -31,7 +31,7 @@ namespace IxbeNo.FIN.CR.App.Report
         /// <param name="header"></param>
         /// <param name="idPrefix"></param>
         /// <param name="combineTitle"></param>
-        protected override void CombineDimesionColTitle(ReportHeader header,String idPrefix, String combineTitle)
+        protected override void CombineDimensionColTitle(ReportHeader header,String idPrefix, String combineTitle)
         {
             // One parent column groups every dimension; it takes an index before its children, so
             // they follow it in order.
@@ -48,10 +48,10 @@ namespace IxbeNo.FIN.CR.App.Report
             {
                 //BOS分析维度无法写入报表项目名称及编码，故需在报表增加非基础资料字段进行赋值
                 ListHeader dimensionNameHeader = colHeaders.AddChild(string.Format("F{0}Name", item.Key), new LocaleValue(string.Format(ResManager.LoadKDString("{0}名称", "003285000011717",
-               SubSystemType.REPORT, new object[] { }), item.Value.RptDimensionName), LocaleId));
+               SubSystemType.REPORT), item.Value.RptDimensionName), LocaleId));
                 dimensionNameHeader.ColIndex = _currentColIndex++;
                 ListHeader dimensionNumberHeader = colHeaders.AddChild(string.Format("F{0}Number", item.Key), new LocaleValue(string.Format(ResManager.LoadKDString("{0}编码", "003285000011718",
-               SubSystemType.REPORT, new object[] { }), item.Value.RptDimensionName), LocaleId));
+               SubSystemType.REPORT), item.Value.RptDimensionName), LocaleId));
                 dimensionNumberHeader.ColIndex = _currentColIndex++;
             }
         }

@@ -139,10 +139,9 @@ namespace IxbeNo.FIN.CR.App.Report
         public void SetDecimalControl()
         {
             List<DecimalControlField> listControlField = new List<DecimalControlField>();
-            DecimalControlField fieldDecimalControl = new DecimalControlField();
             // Each field takes its decimal places from the matching digits column in the same row,
             // e.g. FMoneyAmount from FMONEYAMOUNTDIGITS.
-            fieldDecimalControl = new DecimalControlField()
+            DecimalControlField fieldDecimalControl = new DecimalControlField()
             {
                 ByDecimalControlFieldName = "FMoneyAmount",
                 DecimalControlFieldName = "FMONEYAMOUNTDIGITS"
@@ -196,8 +195,8 @@ namespace IxbeNo.FIN.CR.App.Report
             // Both fields are summed even when the header shows only one of them.
             return new List<SummaryField>
             {
-                new SummaryField("FMoneyAmount",Kingdee.BOS.Core.Enums.BOSEnums.Enu_SummaryType.SUM),
-                new SummaryField("FDataAmount",Kingdee.BOS.Core.Enums.BOSEnums.Enu_SummaryType.SUM)
+                new SummaryField("FMoneyAmount",BOSEnums.Enu_SummaryType.SUM),
+                new SummaryField("FDataAmount",BOSEnums.Enu_SummaryType.SUM)
             };
         }
         /// <summary>
@@ -215,7 +214,7 @@ namespace IxbeNo.FIN.CR.App.Report
         /// <param name="header"></param>
         /// <param name="idPrefix"></param>
         /// <param name="combineTitle"></param>
-        protected virtual void CombineDimesionColTitle(ReportHeader header, String idPrefix, String combineTitle)
+        protected virtual void CombineDimensionColTitle(ReportHeader header, String idPrefix, String combineTitle)
         {
 
         }
@@ -231,39 +230,39 @@ namespace IxbeNo.FIN.CR.App.Report
             // Extra headers from derived services come first, then the dimension group, so both
             // take the lowest column indexes.
             AppendReportHeader(reportHeader);
-            CombineDimesionColTitle(reportHeader, "FRptDimension", ResManager.LoadKDString("项目维度", "003285000011719",
-                SubSystemType.REPORT, new object[] { }));
+            CombineDimensionColTitle(reportHeader, "FRptDimension", ResManager.LoadKDString("项目维度", "003285000011719",
+                SubSystemType.REPORT));
             ListHeader header = reportHeader.AddChild("FRptItemNumber", new LocaleValue(ResManager.LoadKDString("报表项目编码", "003285000011720",
-                SubSystemType.REPORT, new object[] { }), LocaleId));
+                SubSystemType.REPORT), LocaleId));
             header.ColIndex = _currentColIndex++;
             header = reportHeader.AddChild("FRptItemName", new LocaleValue(ResManager.LoadKDString("报表项目名称", "003285000011721",
-                SubSystemType.REPORT, new object[] { }), LocaleId));
+                SubSystemType.REPORT), LocaleId));
             header.ColIndex = _currentColIndex++;
             // Cycle, year and period columns appear only when no ReportManageInfo is given; with
             // one, those values are fixed by the report and are hidden.
             if (ReportManageInfo == null)
             {
                 header = reportHeader.AddChild("FRptCycle", new LocaleValue(ResManager.LoadKDString("报表周期", "003285000011722",
-                SubSystemType.REPORT, new object[] { }), LocaleId));
+                SubSystemType.REPORT), LocaleId));
                 header.ColIndex = _currentColIndex++;
                 header = reportHeader.AddChild("FYear", new LocaleValue(ResManager.LoadKDString("年度", "003285000011723",
-                SubSystemType.REPORT, new object[] { }), LocaleId));
+                SubSystemType.REPORT), LocaleId));
                 header.ColIndex = _currentColIndex++;
                 header = reportHeader.AddChild("FPeriod", new LocaleValue(ResManager.LoadKDString("期间", "003285000011724",
-                    SubSystemType.REPORT, new object[] { }), LocaleId));
+                    SubSystemType.REPORT), LocaleId));
                 header.ColIndex = _currentColIndex++;
             }
             header = reportHeader.AddChild("FCyCode", new LocaleValue(ResManager.LoadKDString("币别代码", "003285000011725",
-                SubSystemType.REPORT, new object[] { }), LocaleId));
+                SubSystemType.REPORT), LocaleId));
             header.ColIndex = _currentColIndex++;
             header = reportHeader.AddChild("FCyName", new LocaleValue(ResManager.LoadKDString("币别名称", "003285000011726",
-                SubSystemType.REPORT, new object[] { }), LocaleId));
+                SubSystemType.REPORT), LocaleId));
             header.ColIndex = _currentColIndex++;
             header = reportHeader.AddChild("FCurrUnit", new LocaleValue(ResManager.LoadKDString("金额单位", "003285000011727",
-                SubSystemType.REPORT, new object[] { }), LocaleId));
+                SubSystemType.REPORT), LocaleId));
             header.ColIndex = _currentColIndex++;
             header = reportHeader.AddChild("FItemDataTypeName", new LocaleValue(ResManager.LoadKDString("项目数据类型", "003285000011728",
-                SubSystemType.REPORT, new object[] { }), LocaleId));
+                SubSystemType.REPORT), LocaleId));
             header.ColIndex = _currentColIndex++;
 
             // The chosen item data type decides the amount columns: money shows only FMoneyAmount,
@@ -274,23 +273,23 @@ namespace IxbeNo.FIN.CR.App.Report
                 if (Convert.ToInt32(itemDataType["DataType"]) == (int)ItemDataType.MONEY)
                 {
                     header = reportHeader.AddChild("FMoneyAmount", new LocaleValue(ResManager.LoadKDString("金额", "003285000011729",
-                        SubSystemType.REPORT, new object[] { }), LocaleId), SqlStorageType.SqlMoney, true);
+                        SubSystemType.REPORT), LocaleId), SqlStorageType.SqlMoney, true);
                     header.ColIndex = _currentColIndex++;
                 }
                 else if (Convert.ToInt32(itemDataType["DataType"]) == (int)ItemDataType.QUANTITY)
                 {
                     header = reportHeader.AddChild("FDataAmount", new LocaleValue(ResManager.LoadKDString("数量", "003285000011730",
-                        SubSystemType.REPORT, new object[] { }), LocaleId), SqlStorageType.SqlDecimal, true);
+                        SubSystemType.REPORT), LocaleId), SqlStorageType.SqlDecimal, true);
                     header.ColIndex = _currentColIndex++;
                 }
             }
             else
             {
                 header = reportHeader.AddChild("FMoneyAmount", new LocaleValue(ResManager.LoadKDString("金额", "003285000011729",
-                    SubSystemType.REPORT, new object[] { }), LocaleId), SqlStorageType.SqlMoney, true);
+                    SubSystemType.REPORT), LocaleId), SqlStorageType.SqlMoney, true);
                 header.ColIndex = _currentColIndex++;
                 header = reportHeader.AddChild("FDataAmount", new LocaleValue(ResManager.LoadKDString("数量", "003285000011730",
-                   SubSystemType.REPORT, new object[] { }), LocaleId), SqlStorageType.SqlDecimal, true);
+                   SubSystemType.REPORT), LocaleId), SqlStorageType.SqlDecimal, true);
                 header.ColIndex = _currentColIndex++;
             }
 
@@ -307,7 +306,7 @@ namespace IxbeNo.FIN.CR.App.Report
         /// Hook for derived services to copy the scratch table into the report table; does nothing
         /// here.
         /// </summary>
-        protected virtual void InsertToBosTable(Kingdee.BOS.Context ctx, IRptParams filter, string tableName, string strItemDataTempTable)
+        protected virtual void InsertToBosTable(Context ctx, IRptParams filter, string tableName, string strItemDataTempTable)
         {
         }
         #endregion

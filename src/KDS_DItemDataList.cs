@@ -16,7 +16,6 @@ using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.Permission.Model;
-using Kingdee.BOS.Util;
 using Kingdee.BOS.Core.Caching;
 using IxbeNo.FIN.Core;
 using IxbeNo.FIN.CR.App.Core;
@@ -51,19 +50,19 @@ namespace IxbeNo.FIN.CR.App.Report
             // colIndex 为 int 型;递增
             // 核算体系编码
             reportHeader.AddChild("FAcctSystemNumber", new LocaleValue(
-                ResManager.LoadKDString("核算体系编码", "003285000011731", SubSystemType.HR, new object[0]), this.LocaleId)).ColIndex = this._currentColIndex++;
+                ResManager.LoadKDString("核算体系编码", "003285000011731", SubSystemType.HR), this.LocaleId)).ColIndex = this._currentColIndex++;
 
             // 核算体系名称      
             reportHeader.AddChild("FAcctSystemName", new LocaleValue(
-                ResManager.LoadKDString("核算体系名称", "003285000011732", SubSystemType.HR, new object[0]), this.LocaleId)).ColIndex = this._currentColIndex++;
+                ResManager.LoadKDString("核算体系名称", "003285000011732", SubSystemType.HR), this.LocaleId)).ColIndex = this._currentColIndex++;
 
             // 核算组织编码
             reportHeader.AddChild("FOrgNumber", new LocaleValue(
-                ResManager.LoadKDString("核算组织编码", "003285000011733", SubSystemType.HR, new object[0]), this.LocaleId)).ColIndex = this._currentColIndex++;
+                ResManager.LoadKDString("核算组织编码", "003285000011733", SubSystemType.HR), this.LocaleId)).ColIndex = this._currentColIndex++;
 
             // 核算组织名称              
             reportHeader.AddChild("FOrgName", new LocaleValue(
-                ResManager.LoadKDString("核算组织名称", "003285000011734", SubSystemType.HR, new object[0]), this.LocaleId)).ColIndex = this._currentColIndex++;
+                ResManager.LoadKDString("核算组织名称", "003285000011734", SubSystemType.HR), this.LocaleId)).ColIndex = this._currentColIndex++;
         }
 
         /// <summary>
@@ -72,7 +71,7 @@ namespace IxbeNo.FIN.CR.App.Report
         /// <param name="header"></param>
         /// <param name="idPrefix"></param>
         /// <param name="combineTitle"></param>
-        protected override void CombineDimesionColTitle(ReportHeader header, string idPrefix, string combineTitle)
+        protected override void CombineDimensionColTitle(ReportHeader header, string idPrefix, string combineTitle)
         {
             ListHeader dimensionHeader = header.AddChild();
             dimensionHeader.ColIndex = this._currentColIndex++;
@@ -88,11 +87,11 @@ namespace IxbeNo.FIN.CR.App.Report
                 // InsertToBosTable selects for the same dimension id, or the header shows empty
                 // columns.
                 ListHeader itemHeader = dimensionHeader.AddChild(string.Format("F{0}Name", item.Key),
-                    new LocaleValue(string.Format(ResManager.LoadKDString("{0}名称", "003285000011717", SubSystemType.HR, new object[0]), item.Value.RptDimensionName), this.LocaleId));
+                    new LocaleValue(string.Format(ResManager.LoadKDString("{0}名称", "003285000011717", SubSystemType.HR), item.Value.RptDimensionName), this.LocaleId));
                 itemHeader.ColIndex = this._currentColIndex++;
 
                 ListHeader numberHeader = dimensionHeader.AddChild( string.Format("F{0}Number", item.Key),
-                    new LocaleValue(string.Format(ResManager.LoadKDString("{0}编码", "003285000011718", SubSystemType.HR, new object[0]), item.Value.RptDimensionName), this.LocaleId));
+                    new LocaleValue(string.Format(ResManager.LoadKDString("{0}编码", "003285000011718", SubSystemType.HR), item.Value.RptDimensionName), this.LocaleId));
                 numberHeader.ColIndex = this._currentColIndex++;
             }
         }
@@ -102,7 +101,7 @@ namespace IxbeNo.FIN.CR.App.Report
             base.GetItemDataTempTable(filter, strFromTempTable);
 
             // The query parameters are rebuilt from the filter on every run and kept in a field,
-            // because CombineDimesionColTitle and InsertToBosTable read them later; those methods
+            // because CombineDimensionColTitle and InsertToBosTable read them later; those methods
             // would fail on null if called before this one.
             this._queryKdsDItemDataParams = this.GetQueryItemDataParams(filter);
             // The base class keeps its own reference to the same parameter object, so both views
@@ -120,8 +119,7 @@ namespace IxbeNo.FIN.CR.App.Report
         protected virtual QueryKDSDItemDataParams GetQueryItemDataParams(IRptParams filter)
         {
             QueryKDSDItemDataParams queryParams = new QueryKDSDItemDataParams();
-            FilterParameter tmpFilter = filter.FilterParameter;
-            DynamicObject customFilter = tmpFilter.CustomFilter;
+            DynamicObject customFilter = filter.FilterParameter.CustomFilter;
 
             //非自定义过滤条件
             DynamicObject objTmp = null;
@@ -239,7 +237,7 @@ namespace IxbeNo.FIN.CR.App.Report
                 strSql.AppendLine(@"     FProfitCenterNumber,FProfitCenterName , ");
             }
 
-            // Same ordering as CombineDimesionColTitle, so the data columns appear in the same
+            // Same ordering as CombineDimensionColTitle, so the data columns appear in the same
             // order as their headers.
             var flexInfoList = this._queryKdsDItemDataParams.DItemFlexInfoList.OrderBy(item => item.Value.RptDimensionIndex);
             foreach (var item in flexInfoList)
@@ -283,11 +281,11 @@ namespace IxbeNo.FIN.CR.App.Report
 
             // 利润中心编码
             reportHeader.AddChild("FProfitCenterNumber", new LocaleValue(
-                ResManager.LoadKDString("利润中心编码", "003285000011711", SubSystemType.HR, new object[0]), this.LocaleId)).ColIndex = this._currentColIndex++;
+                ResManager.LoadKDString("利润中心编码", "003285000011711", SubSystemType.HR), this.LocaleId)).ColIndex = this._currentColIndex++;
 
             // 利润中心名称
             reportHeader.AddChild("FProfitCenterName", new LocaleValue(
-                ResManager.LoadKDString("利润中心名称", "003285000011712", SubSystemType.HR, new object[0]), this.LocaleId)).ColIndex = this._currentColIndex++;
+                ResManager.LoadKDString("利润中心名称", "003285000011712", SubSystemType.HR), this.LocaleId)).ColIndex = this._currentColIndex++;
 
         }
 
@@ -299,10 +297,8 @@ namespace IxbeNo.FIN.CR.App.Report
         protected override QueryKDSDItemDataParams GetQueryItemDataParams(IRptParams filter)
         {
             QueryKDSDItemDataParams queryParams = base.GetQueryItemDataParams(filter);
-            FilterParameter tmpFilter = filter.FilterParameter;
-            DynamicObject customFilter = tmpFilter.CustomFilter;
-            DynamicObject objTmp = null;
-            objTmp = customFilter["ProfitCenterId"] as DynamicObject;
+            DynamicObject customFilter = filter.FilterParameter.CustomFilter;
+            DynamicObject objTmp = customFilter["ProfitCenterId"] as DynamicObject;
             // With no profit center selected, every profit center under the chosen accounting
             // system and organization is queried.
             if (objTmp == null)

@@ -14,7 +14,6 @@ using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.Contracts;
 using Kingdee.BOS.Core.Permission.Model;
-using Kingdee.BOS.Util;
 using Kingdee.BOS.Core.Caching;
 using IxbeNo.FIN.Core;
 using IxbeNo.FIN.CR.App.Core;
@@ -48,19 +47,19 @@ namespace IxbeNo.FIN.CR.App.Report
 
             // 核算体系编码
             reportHeader.AddChild("FAcctSystemNumber", new LocaleValue(
-                ResManager.LoadKDString("核算体系编码", "003285000011731", SubSystemType.HR, new object[0]), this.LocaleId)).ColIndex = this._currentColIndex++;
+                ResManager.LoadKDString("核算体系编码", "003285000011731", SubSystemType.HR), this.LocaleId)).ColIndex = this._currentColIndex++;
 
             // 核算体系名称      
             reportHeader.AddChild("FAcctSystemName", new LocaleValue(
-                ResManager.LoadKDString("核算体系名称", "003285000011732", SubSystemType.HR, new object[0]), this.LocaleId)).ColIndex = this._currentColIndex++;
+                ResManager.LoadKDString("核算体系名称", "003285000011732", SubSystemType.HR), this.LocaleId)).ColIndex = this._currentColIndex++;
 
             // 核算组织编码
             reportHeader.AddChild("FOrgNumber", new LocaleValue(
-                ResManager.LoadKDString("核算组织编码", "003285000011733", SubSystemType.HR, new object[0]), this.LocaleId)).ColIndex = this._currentColIndex++;
+                ResManager.LoadKDString("核算组织编码", "003285000011733", SubSystemType.HR), this.LocaleId)).ColIndex = this._currentColIndex++;
 
             // 核算组织名称              
             reportHeader.AddChild("FOrgName", new LocaleValue(
-                ResManager.LoadKDString("核算组织名称", "003285000011734", SubSystemType.HR, new object[0]), this.LocaleId)).ColIndex = this._currentColIndex++;
+                ResManager.LoadKDString("核算组织名称", "003285000011734", SubSystemType.HR), this.LocaleId)).ColIndex = this._currentColIndex++;
         }
 
 
@@ -84,8 +83,7 @@ namespace IxbeNo.FIN.CR.App.Report
         protected virtual QueryKDSItemDataParams GetQueryItemDataParams(IRptParams filter)
         {
             QueryKDSItemDataParams queryParams = new QueryKDSItemDataParams();
-            FilterParameter tmpFilter = filter.FilterParameter;
-            DynamicObject customFilter = tmpFilter.CustomFilter;
+            DynamicObject customFilter = filter.FilterParameter.CustomFilter;
 
             //非自定义过滤条件
             DynamicObject objTmp = null;
@@ -178,11 +176,11 @@ namespace IxbeNo.FIN.CR.App.Report
 
             // 利润中心编码
             reportHeader.AddChild("FProfitCenterNumber", new LocaleValue(
-                ResManager.LoadKDString("利润中心编码", "003285000011711", SubSystemType.HR, new object[0]), this.LocaleId)).ColIndex = this._currentColIndex++;
+                ResManager.LoadKDString("利润中心编码", "003285000011711", SubSystemType.HR), this.LocaleId)).ColIndex = this._currentColIndex++;
 
             // 利润中心名称
             reportHeader.AddChild("FProfitCenterName", new LocaleValue(
-                ResManager.LoadKDString("利润中心名称", "003285000011712", SubSystemType.HR, new object[0]), this.LocaleId)).ColIndex = this._currentColIndex++;
+                ResManager.LoadKDString("利润中心名称", "003285000011712", SubSystemType.HR), this.LocaleId)).ColIndex = this._currentColIndex++;
 
         }
 
@@ -194,10 +192,8 @@ namespace IxbeNo.FIN.CR.App.Report
         protected override QueryKDSItemDataParams GetQueryItemDataParams(IRptParams filter)
         {
             QueryKDSItemDataParams queryParams = base.GetQueryItemDataParams(filter);
-            FilterParameter tmpFilter = filter.FilterParameter;
-            DynamicObject customFilter = tmpFilter.CustomFilter;
-            DynamicObject objTmp = null;
-            objTmp = customFilter["ProfitCenterId"] as DynamicObject;
+            DynamicObject customFilter = filter.FilterParameter.CustomFilter;
+            DynamicObject objTmp = customFilter["ProfitCenterId"] as DynamicObject;
             // With no profit center chosen, every profit center of the accounting system and
             // organization is queried; otherwise only the chosen id.
             if (objTmp == null)
