@@ -115,7 +115,7 @@ namespace IxbeNo.FIN.CR.App.Report
         public override void Initialize()
         {
             // 创建金额精度控制列
-            Kingdee.BOS.Core.Report.DecimalControlField amountField = new DecimalControlField();
+            DecimalControlField amountField = new DecimalControlField();
             amountField.ByDecimalControlFieldName = "FITEMVALUE";
             amountField.DecimalControlFieldName = "FAMOUNTDIGITS";            // ReportProperty为BOS中ReportBaseService的属性，ReportProperty的类型为ReportProperty
             this.ReportProperty.DecimalControlFieldList = new List<DecimalControlField>() { amountField };
@@ -128,7 +128,7 @@ namespace IxbeNo.FIN.CR.App.Report
         /// <param name="tableName">临时表名</param>
         public override void BuilderReportSqlAndTempTable(IRptParams filter, string tableName)
         {
-            Dictionary<string, object> customParams = (filter.CustomParams)["OpenParameter"] as Dictionary<string, object>;
+            Dictionary<string, object> customParams = filter.CustomParams["OpenParameter"] as Dictionary<string, object>;
 
             _reportInfo = customParams["ReportManageInfo"] as ReportManageInfo;
             if (customParams.ContainsKey("ElimTypeID"))
@@ -203,7 +203,7 @@ namespace IxbeNo.FIN.CR.App.Report
             long currentOrgId = 0;
             if (!string.IsNullOrWhiteSpace(dyFilterObj["CurrentOrgID"] as string))
             {
-                currentOrgId = Convert.ToInt64(Convert.ToInt64(dyFilterObj["CurrentOrgID"]));
+                currentOrgId = Convert.ToInt64(dyFilterObj["CurrentOrgID"]);
             }
             long relateOrgId = 0;
             if (!string.IsNullOrWhiteSpace(dyFilterObj["RelateOrgID"] as string))
@@ -230,7 +230,7 @@ namespace IxbeNo.FIN.CR.App.Report
             DynamicObjectCollection colItem = dyFilterObj["EntityTo"] as DynamicObjectCollection;
             if (colItem.Count > 0)
             {
-                sbSql.AppendFormat(" AND T4.FITEMID in ({0})", string.Join(",", colItem.Select(item => Convert.ToInt32(item["ItemIDTo_ID"])).ToArray<int>()));
+                sbSql.AppendFormat(" AND T4.FITEMID in ({0})", string.Join(",", colItem.Select(item => Convert.ToInt32(item["ItemIDTo_ID"])).ToArray()));
             }
             //追加用户自由过滤条件
             if (!string.IsNullOrWhiteSpace(filter.FilterParameter.FilterString))
@@ -249,12 +249,12 @@ namespace IxbeNo.FIN.CR.App.Report
                         {
                             List<string> lstOrgID = listPermOrg.Select(o => Convert.ToString(o.Id)).ToList();
 
-                            string query = string.Empty;
-                            string tempTableName = FINCommonFunc.CreateFilterTempTable(Context, ref query, lstOrgID, "TB5.FORGID", false);
+                            string tempTableName = string.Empty;
+                            string relateOrgFilter = FINCommonFunc.CreateFilterTempTable(Context, ref tempTableName, lstOrgID, "TB5.FORGID", false);
 
-                            lstTempTableName.Add(query);
-                            string companyFilter = tempTableName.Replace("TB5","TB4");
-                            sbSql.AppendFormat(" AND({0} OR {1})", companyFilter, tempTableName);
+                            lstTempTableName.Add(tempTableName);
+                            string companyFilter = relateOrgFilter.Replace("TB5","TB4");
+                            sbSql.AppendFormat(" AND({0} OR {1})", companyFilter, relateOrgFilter);
                         }
                         else
                         {
@@ -273,10 +273,10 @@ namespace IxbeNo.FIN.CR.App.Report
                         if (scopeComps.Count > 0)
                         {
                             List<string> lstOrgID = scopeComps.Select(c => Convert.ToString(c["FCompanyId"])).Distinct().ToList();
-                            string query = string.Empty;
-                            string tempTableName = FINCommonFunc.CreateFilterTempTable(Context, ref query, lstOrgID, "TB5.FORGID", false);
-                            sbSql.Append(" AND " + tempTableName);
-                            lstTempTableName.Add(query);
+                            string tempTableName = string.Empty;
+                            string relateOrgFilter = FINCommonFunc.CreateFilterTempTable(Context, ref tempTableName, lstOrgID, "TB5.FORGID", false);
+                            sbSql.Append(" AND " + relateOrgFilter);
+                            lstTempTableName.Add(tempTableName);
                         }
                         else
                         {

@@ -48,7 +48,7 @@ namespace IxbeNo.FIN.CR.App.Report
         {
             DBUtils.Execute(Context, GetTempTableScript(tableName));
 
-            Dictionary<string, object> param = (filter.CustomParams)["OpenParameter"] as Dictionary<string, object>;
+            Dictionary<string, object> param = filter.CustomParams["OpenParameter"] as Dictionary<string, object>;
             if(param.ContainsKey("AcctSystemID"))
             {
                 filter.FilterParameter.CustomFilter["AcctSysID_id"] = param["AcctSystemID"];
