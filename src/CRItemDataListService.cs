@@ -25,18 +25,18 @@ namespace IxbeNo.FIN.CR.App.Report
     #region 预合计计算
 
     /// <summary>
-    /// Holds one pre-summed amount keyed by profit statement id, item id and item type (opening or
-    /// current period).
+    /// Holds one summed amount of a comparison period, keyed by profit centre id, report item id and
+    /// item data type name.
     /// </summary>
     public class PreSumCal
     {
-        //利润表ID
+        //利润中心ID
         public int Profit;
 
         //项目ID
         public int Item;
 
-        //期初、本期
+        //项目数据类型
         public string ItemType;
 
         //数据值
