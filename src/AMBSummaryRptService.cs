@@ -731,23 +731,23 @@ namespace IxbeNo.FIN.CR.App.Report
             var profitList = from p in dataResult.AsEnumerable()
                              select Convert.ToInt64(p["p_pn"]);
 
-            List<long> maxProfit = profitList.Distinct().ToList();
-            List<long> ltMaxProfit = new List<long>();
+            List<long> profitIds = profitList.Distinct().ToList();
+            List<long> longestChain = new List<long>();
             //先找到利润中心最大的那个利润中心并得到它的下级利润中心数量（树结构）
-            foreach (long i in maxProfit)
+            foreach (long i in profitIds)
             {
                 var parentChain = new List<long>();
-                // GetMaxColumn fills the list with the parent, grandparent and so on, always
+                // GetParentChain fills the list with the parent, grandparent and so on, always
                 // ending with 0. For example, centre 5 under 3, with 3 at the top, yields [3, 0].
-                GetMaxColumn(i, dyColProfit, parentChain);
+                GetParentChain(i, dyColProfit, parentChain);
 
                 //跟最大值相比较
-                if (parentChain.Count > ltMaxProfit.Count)
+                if (parentChain.Count > longestChain.Count)
                 {
                     // Only the longest ancestor chain is kept, so the report gets as many level
                     // columns as the deepest centre needs. Shallower centres leave some levels
                     // empty.
-                    ltMaxProfit = parentChain;
+                    longestChain = parentChain;
                 }
             }
 
@@ -765,7 +765,7 @@ namespace IxbeNo.FIN.CR.App.Report
 
             var proColIndex = dataResult.Columns["p_pn"].Ordinal;
             //在获取最大下级节点信息后，添加列至报表数据集，最大下级节点数量
-            foreach (long s in ltMaxProfit)
+            foreach (long s in longestChain)
             {
                 dataResult.Columns.Add(string.Format("p_p{0}", s.ToString()), typeof(string));
                 // The level columns are inserted right after p_pn, in chain order from the nearest
@@ -828,9 +828,9 @@ namespace IxbeNo.FIN.CR.App.Report
             #region   将生成的列移到前面，向左移动
             // Walking the chain backwards moves p_p0 to ordinal 0 and the nearest parent last.
             // Level columns then read from the root downwards, ahead of p_pnn.
-            for (int i = ltMaxProfit.Count; i > 0; i--)
+            for (int i = longestChain.Count; i > 0; i--)
             {
-                dataResult.Columns["p_p" + ltMaxProfit[i - 1].ToString()].SetOrdinal(ltMaxProfit.Count - i);
+                dataResult.Columns["p_p" + longestChain[i - 1].ToString()].SetOrdinal(longestChain.Count - i);
             }
             //处理小计，不然会出现sql错误
             int maxLength = dataResult.Columns[p_pnn].Ordinal;
@@ -1151,14 +1151,14 @@ namespace IxbeNo.FIN.CR.App.Report
             profitColumns = GetProfitColumns(dataTable);
             for (int i = 0; i < profitColumns.Count; i++)
             {
-                var ltMaxProfit1 = new List<long>();
-                GetMaxColumn(profit, dyColProfit, ltMaxProfit1);
+                var profitChain = new List<long>();
+                GetParentChain(profit, dyColProfit, profitChain);
 
-                var ltMaxProfit2 = new List<long>();
+                var columnChain = new List<long>();
                 // Substring(3) strips the "p_p" prefix to get the id. Column depth is measured by
                 // the length of that id's ancestor chain.
-                GetMaxColumn(Convert.ToInt64(profitColumns[i].Substring(3)), dyColProfit, ltMaxProfit2);
-                if (ltMaxProfit1.Count == ltMaxProfit2.Count)
+                GetParentChain(Convert.ToInt64(profitColumns[i].Substring(3)), dyColProfit, columnChain);
+                if (profitChain.Count == columnChain.Count)
                 {
                     return profitColumns[i];
                 }
@@ -1211,14 +1211,14 @@ namespace IxbeNo.FIN.CR.App.Report
         /// This recurses up the parent links until it reaches parent id 0. An id not found in
         /// dyProfit also yields 0 and stops there, so the list always ends with 0.
         /// </summary>
-        private void GetMaxColumn(long profit, DynamicObjectCollection dyProfit, List<long> ltMaxProfit)
+        private void GetParentChain(long profit, DynamicObjectCollection dyProfit, List<long> parentChain)
         {
-            long maxProfit = dyProfit.Where(w => Convert.ToInt64(w["Id"]) == profit).Select(p => Convert.ToInt64(p["ParentProfitCenterId_Id"])).FirstOrDefault();
-            ltMaxProfit.Add(maxProfit);
+            long parentId = dyProfit.Where(w => Convert.ToInt64(w["Id"]) == profit).Select(p => Convert.ToInt64(p["ParentProfitCenterId_Id"])).FirstOrDefault();
+            parentChain.Add(parentId);
 
-            if (maxProfit != 0)
+            if (parentId != 0)
             {
-                GetMaxColumn(maxProfit, dyProfit, ltMaxProfit);
+                GetParentChain(parentId, dyProfit, parentChain);
             }
         }
 
